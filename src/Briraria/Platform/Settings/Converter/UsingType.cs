@@ -1,0 +1,8 @@
+namespace Briraria.Platform.Settings.Converter;
+
+public enum UsingType
+{
+    UseShared,
+    UseLocal,
+    UseExact
+}

@@ -1,0 +1,29 @@
+using Briraria.Platform.Converter.Converters.FileToPdf;
+using Briraria.Platform.Converter.Module.Types;
+using Briraria.Platform.Converter.Types;
+using Microsoft.Extensions.Logging;
+
+namespace Briraria.Platform.Converter.Module.Converters;
+
+/// <summary>
+/// Only this converter uses OneProcess; the other converters here use ManyProcesses.
+/// </summary>
+public class ConvertAsposePowerPoint : Converter
+{
+    public ConvertAsposePowerPoint(string input, string output, PdfFormat pdfFormat, PdfVersion pdfVersion, int pdfExportOptimize)
+        : base(input, output, TaskFactoryTypes.OneProcess, pdfFormat, pdfVersion, pdfExportOptimize)
+    {
+    }
+
+    protected override void InternalConvert(ILogger logger, bool overwrite, PdfFormat pdfFormat, PdfVersion pdfVersion, int pdfExportOptimize)
+    {
+        AsposePowerPointConverter.Convert(logger, Info.inputFile, Info.outputFile, overwrite, pdfFormat, pdfVersion, pdfExportOptimize);
+    }
+
+    protected override void InternalConvert(ILogger logger, bool overwrite, PdfFormat pdfFormat, PdfVersion pdfVersion, int pdfExportOptimize,
+        bool useMemoryOptimization, string tempFolderForMemory)
+    {
+        // Memory options are dropped, so both overloads convert the same way.
+        InternalConvert(logger, overwrite, pdfFormat, pdfVersion, pdfExportOptimize);
+    }
+}

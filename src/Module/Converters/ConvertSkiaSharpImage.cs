@@ -1,0 +1,29 @@
+using System;
+using Briraria.Platform.Converter.Converters.FileToPdf;
+using Briraria.Platform.Converter.Module.Types;
+using Briraria.Platform.Converter.Types;
+using Briraria.Platform.Logging;
+using Microsoft.Extensions.Logging;
+
+namespace Briraria.Platform.Converter.Module.Converters
+{
+    public class ConvertSkiaSharpImage : Converter
+    {
+        public ConvertSkiaSharpImage(string input, string output, 
+            PdfFormat pdfFormat, 
+            PdfVersion pdfVersion,
+            int pdfExportOptimize
+            ) :
+            base(input, output, TaskFactoryTypes.ManyProcesses, pdfFormat, pdfVersion, pdfExportOptimize)
+        { }
+
+        
+        protected override void InternalConvert(ILogger logger, bool overwrite,
+            PdfFormat pdfFormat,
+            PdfVersion pdfVersion,
+            int pdfExportOptimize)
+        {
+            SkiaSharpImageConverter.Convert(logger, Info.inputFile, Info.outputFile, overwrite, pdfFormat, pdfVersion, pdfExportOptimize);
+        }
+    }
+}

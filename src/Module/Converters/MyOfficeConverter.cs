@@ -1,0 +1,40 @@
+using System;
+using Briraria.Platform.Converter.MyOffice.Module.Interfaces;
+using Briraria.Platform.Converter.Module.Types;
+using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.DependencyInjection;
+using Briraria.Platform.Converter.Types;
+
+namespace Briraria.Platform.Converter.Module.Converters
+{
+    /// <summary>
+    /// Конвертация файлов МойОфис
+    /// </summary>
+    public class MyOfficeConverter : Converter
+    {
+        public MyOfficeConverter(string input, string output,
+            PdfFormat pdfFormat, 
+            PdfVersion pdfVersion,
+            int pdfExportOptimize) :
+            base(input, output, TaskFactoryTypes.ManyProcesses, pdfFormat, pdfVersion, pdfExportOptimize)
+        { }
+        
+        protected override void InternalConvert(ILogger logger, bool overwrite,
+            PdfFormat pdfFormat,
+            PdfVersion pdfVersion,
+            int pdfExportOptimize)
+        {
+            try
+            {
+                {
+                    var _myOfficeConverter = Settings.Current.ServiceProvider.GetService<IMyOfficeConverter>();
+                    _myOfficeConverter.Convert(Info.inputFile, Info.outputFile, overwrite);
+                }
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+    }
+}

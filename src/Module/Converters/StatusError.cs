@@ -1,0 +1,10 @@
+using System;
+using System.Text.Unicode;
+
+namespace Briraria.Platform.Converter.Module.Converters;
+
+public enum StatusError
+{
+    None,
+    Overload
+}

@@ -1,0 +1,99 @@
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+
+namespace Briraria.Platform.Converter.Module.FileWatcher
+{
+    /// <summary>
+    /// ToRemove hides an entry from size and queue totals until ClearMarkedForRemove actually drops
+    /// it.
+    /// </summary>
+    class FileParams
+    {
+        public bool ToRemove { get; set; }
+        public long Size { get; set; }
+    }
+
+    class FilesDictionary
+    {
+        /// <summary>
+        /// Lazy singleton. The check is not locked, so two threads starting together could each
+        /// build an instance.
+        /// </summary>
+        private static FilesDictionary _current;
+
+        private FilesDictionary()
+        {
+            _fileDictionary = new ConcurrentDictionary<string, FileParams>();
+        }
+
+        private ConcurrentDictionary<string, FileParams> _fileDictionary;
+
+        private object _locker = new object();
+        private static object _lockerSingletone = new object();
+
+        public static FilesDictionary Current
+        {
+            get
+            {
+                if (_current == null)
+                    _current = new FilesDictionary();
+                return _current;
+            }
+        }
+
+        public bool FileIsContanedInDict(string path)
+        {
+            return _fileDictionary.ContainsKey(path);
+        }
+
+        /// <summary>
+        /// Returns false for a path already tracked. Size stays 0 if the file is gone by the time
+        /// it is added.
+        /// </summary>
+        public bool Add(string path)
+        {
+            var result = _fileDictionary.TryAdd(path, new FileParams());
+            if (result && File.Exists(path))
+                _fileDictionary[path].Size = new FileInfo(path).Length;
+            return result;
+        }
+
+        public void AddToRemove(string path)
+        {
+            if (_fileDictionary.ContainsKey(path))
+                _fileDictionary[path].ToRemove = true;
+        }
+
+        /// <summary>
+        /// Marked entries are kept while their file still exists on disk.
+        /// </summary>
+        public void ClearMarkedForRemove()
+        {
+            foreach (var key in _fileDictionary.Where(x => x.Value.ToRemove).Select(y => y.Key))
+            {
+                if (!File.Exists(key))
+                {
+                    FileParams param;
+                    _fileDictionary.TryRemove(key, out param);
+                }
+            }
+        }
+
+        public long GetCurrentSize()
+        {
+            return _fileDictionary.Where(x => !x.Value.ToRemove).Sum(x => x.Value.Size);
+        }
+
+        public int GetCurrentQueue()
+        {
+            return _fileDictionary.Where(x => !x.Value.ToRemove).Count();
+        }
+
+        internal void Remove(string file)
+        {
+            FileParams param;
+            _fileDictionary.TryRemove(file, out param);
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Briraria.Platform.Converter.Module.Logging;
+
+internal enum LogLevel
+{
+    Info,
+    Warning,
+    Error
+}

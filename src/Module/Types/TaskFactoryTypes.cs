@@ -1,0 +1,7 @@
+namespace Briraria.Platform.Converter.Module.Types;
+
+public enum TaskFactoryTypes
+{
+    OneProcess,
+    ManyProcesses
+}
