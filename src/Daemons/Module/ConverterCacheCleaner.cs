@@ -86,7 +86,7 @@ namespace Briraria.Platform.Converter.Daemons.Module
 
                     logger.LogInformation("ConverterCacheCleaner. DoStep(). Завершение очистки папки логов конвертера, путь директории: {outputDir}", outputDir);
 
-                    outputDir = Path.Combine(Briraria.Platform.Converter.Module.Settings.Current.LogDir, "Load");
+                    outputDir = Path.Combine(Briraria.Platform.Converter.Module.Settings.Current.LogDir, "load");
 
                     DeleteLogs(outputDir, maxDays, logger);
 
@@ -145,7 +145,7 @@ namespace Briraria.Platform.Converter.Daemons.Module
                 if (!Directory.Exists(logDir))
                     return;
 
-                // Only the top level is scanned. The Load subfolder is handled by its own call.
+                // Only the top level is scanned. The load subfolder is handled by its own call.
                 foreach (var file in Directory.EnumerateFiles(logDir))
                 {
                     var fi = new FileInfo(file);

@@ -19,6 +19,8 @@ using System.Text;
 
 namespace Briraria.Platform.Converter.Daemons.Module;
 
+using Settings = Briraria.Platform.Converter.Module.Settings;
+
 /// <summary>
 /// ФЗ конвертации
 /// </summary>
@@ -176,9 +178,8 @@ public class ConverterFileService : BaseDaemon
                 CheckCancel();
                 try
                 {
-                    // OpenOrCreate does not truncate the file. If the new text is shorter than the
-                    // old, the old tail bytes remain after it.
-                    await using var file = new FileStream(Path.Combine(Settings.Current.OutputDir, "pulse.txt"), FileMode.OpenOrCreate, FileAccess.Write, FileShare.ReadWrite);
+                    // Create truncates the file, so no tail of a longer earlier text remains.
+                    await using var file = new FileStream(Path.Combine(Settings.Current.OutputDir, "pulse.txt"), FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
                     await using var sw = new StreamWriter(file);
                     var date = DateTime.Now;
                     sw.WriteLine($"date_ticks({date.Ticks})");
@@ -507,7 +508,7 @@ public class ConverterFileService : BaseDaemon
                                 "</body></html>";
         File.AppendAllText(outputMsgPath, string.Format(template, message));
         LogManager.Current.WriteToLog((int)EventType.Information, ConverterModuleLocalization.HtmlWasCreated,
-            PathHelper.GetLastDirectoryAndFile(PathHelper.GetLastDirectoryAndFile(outputMsgPath)));
+            PathHelper.GetLastDirectoryAndFile(outputPath), PathHelper.GetLastDirectoryAndFile(outputMsgPath));
     }
 
     private string GetOutputMessagePath(string outputPath, int error)

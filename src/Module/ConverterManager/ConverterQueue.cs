@@ -9,6 +9,7 @@ using Briraria.Platform.Converter.Module.Localization;
 using Briraria.Platform.Converter.Module.Logging;
 using Briraria.Platform.Converter.Module.Types;
 using Microsoft.Extensions.Logging;
+using LogLevel = Briraria.Platform.Converter.Module.Logging.LogLevel;
 
 namespace Briraria.Platform.Converter.Module.ConverterManager
 {

@@ -27,7 +27,7 @@ namespace Briraria.Platform.Converter.Module.Converters
         public string inputFile;
         public bool success;
         public string message;
-        public Types.StatusError statusError;
+        public StatusError statusError;
 
         public ConvertInfo(string input, string output) : this(input, output, false, string.Empty)
         {

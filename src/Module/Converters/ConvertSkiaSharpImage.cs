@@ -25,5 +25,12 @@ namespace Briraria.Platform.Converter.Module.Converters
         {
             SkiaSharpImageConverter.Convert(logger, Info.inputFile, Info.outputFile, overwrite, pdfFormat, pdfVersion, pdfExportOptimize);
         }
+
+        protected override void InternalConvert(ILogger logger, bool overwrite, PdfFormat pdfFormat, PdfVersion pdfVersion, int pdfExportOptimize,
+            bool useMemoryOptimization, string tempFolderForMemory)
+        {
+            // Memory options are dropped, so both overloads convert the same way.
+            InternalConvert(logger, overwrite, pdfFormat, pdfVersion, pdfExportOptimize);
+        }
     }
 }

@@ -17,6 +17,7 @@ using Briraria.Platform.Converter.Module.Logging;
 using Briraria.Platform.Converter.Module.Localization;
 using Briraria.Platform.Converter.Module.Types;
 using Briraria.Platform.Logging;
+using LogLevel = Briraria.Platform.Converter.Module.Logging.LogLevel;
 
 namespace Briraria.Platform.Converter.Module.Converters
 {
@@ -67,46 +68,40 @@ namespace Briraria.Platform.Converter.Module.Converters
             PdfVersion pdfVersion,
             int pdfExportOptimize)
         {
-            if (_taskContainer == null)
-            {
-                _taskContainer = GetTaskParam();
-            }
+            var taskContainer = _taskContainer ?? GetTaskParam();
             bool isModExistsMyOffice = Settings.Current.UseDocAPIForMyOfficeWord;
-            var mo = new MyOfficeDetectHelper(_taskContainer.Input.InputFile);
+            var mo = new MyOfficeDetectHelper(taskContainer.Input.InputFile);
             
             if (mo.IsModuleLoaded() && isModExistsMyOffice)
             {
                 if (mo.TypeFileMyOffice == TypeFileMyOffice.MyOfficeWord)
-                    ConvertTaskMyOffice.Convert(logger, Settings.Current.ServiceProvider, _taskContainer, overwrite,
+                    ConvertTaskMyOffice.Convert(logger, Settings.Current.ServiceProvider, taskContainer, overwrite,
                         pdfFormat, pdfVersion);
                 else
-                    TaskConverter.Convert(logger, _taskContainer, overwrite, pdfFormat, pdfVersion, pdfExportOptimize);
+                    TaskConverter.Convert(logger, taskContainer, overwrite, pdfFormat, pdfVersion, pdfExportOptimize);
             }
             else
-                TaskConverter.Convert(logger, _taskContainer, overwrite, pdfFormat, pdfVersion, pdfExportOptimize);
+                TaskConverter.Convert(logger, taskContainer, overwrite, pdfFormat, pdfVersion, pdfExportOptimize);
         }
 
         protected override void InternalConvert(ILogger logger, bool overwrite, PdfFormat pdfFormat, PdfVersion pdfVersion, int pdfExportOptimize, bool useMemoryOptimization,
             string tempFolderForMemory)
         {
-            if (_taskContainer == null)
-            {
-                _taskContainer = GetTaskParam();
-            }
+            var taskContainer = _taskContainer ?? GetTaskParam();
             bool isModExistsMyOffice = Settings.Current.UseDocAPIForMyOfficeWord;
-            var mo = new MyOfficeDetectHelper(_taskContainer.Input.InputFile);
+            var mo = new MyOfficeDetectHelper(taskContainer.Input.InputFile);
             
             if (mo.IsModuleLoaded() && isModExistsMyOffice)
             {
                 if (mo.TypeFileMyOffice == TypeFileMyOffice.MyOfficeWord)
-                    ConvertTaskMyOffice.Convert(logger, Settings.Current.ServiceProvider, _taskContainer, overwrite,
+                    ConvertTaskMyOffice.Convert(logger, Settings.Current.ServiceProvider, taskContainer, overwrite,
                         pdfFormat, pdfVersion);
                 else
-                    TaskConverter.Convert(logger, _taskContainer, overwrite, pdfFormat, pdfVersion, pdfExportOptimize,
+                    TaskConverter.Convert(logger, taskContainer, overwrite, pdfFormat, pdfVersion, pdfExportOptimize,
                         useMemoryOptimization, tempFolderForMemory);
             }
             else
-                TaskConverter.Convert(logger, _taskContainer, overwrite, pdfFormat, pdfVersion, pdfExportOptimize,
+                TaskConverter.Convert(logger, taskContainer, overwrite, pdfFormat, pdfVersion, pdfExportOptimize,
                     useMemoryOptimization, tempFolderForMemory);
         }
         
@@ -128,7 +123,7 @@ namespace Briraria.Platform.Converter.Module.Converters
             {
                 _taskContainer = XmlSerializationHelper.DeserializeFromFile<TaskContainer>(taskFile);
 
-                if (_taskContainer != null || (_taskContainer.Input != null && _taskContainer.Input.InputFile == null))
+                if (_taskContainer?.Input?.InputFile == null)
                     _taskContainer = null;
             }
             catch (Exception ex)
@@ -244,7 +239,7 @@ namespace Briraria.Platform.Converter.Module.Converters
                 return;
             }
 
-            if (converter is TaskConverter)
+            if (converter is ConvertTask)
             {
                 _info.success = false;
                 _info.message = string.Format(ConverterModuleLocalization.NoTasksAutoConvert, inputArg, AUTO);
@@ -254,7 +249,8 @@ namespace Briraria.Platform.Converter.Module.Converters
             try
             {
                 converter.Convert(logger);
-                _info.success = true;
+                _info.success = converter.Info.success;
+                _info.message = converter.Info.message;
             }
             catch (Exception ex)
             {
@@ -362,12 +358,12 @@ namespace Briraria.Platform.Converter.Module.Converters
                 {
                     File.Delete(_info.inputFile);
                 }
-                LogManager.Current.WriteToLog(LogLevel.Information, ConverterModuleLocalization.FileMovedTo,
+                LogManager.Current.WriteToLog(LogLevel.Info, ConverterModuleLocalization.FileMovedTo,
                     PathHelper.GetLastDirectoryAndFile(_info.inputFile), PathHelper.GetLastDirectoryAndFile(_info.outputFile));
             }
             catch (Exception ex)
             {
-                LogManager.Current.WriteToLog(LogLevel.Information, ConverterModuleLocalization.FileDidntMovedTo,
+                LogManager.Current.WriteToLog(LogLevel.Info, ConverterModuleLocalization.FileDidntMovedTo,
                     PathHelper.GetLastDirectoryAndFile(_info.inputFile), PathHelper.GetLastDirectoryAndFile(_info.outputFile), ex.Message);
             }
         }
@@ -385,7 +381,7 @@ namespace Briraria.Platform.Converter.Module.Converters
                 if (File.Exists(fileName))
                 {
                     File.Delete(fileName);
-                    LogManager.Current.WriteToLog(LogLevel.Information, ConverterModuleLocalization.FileDeleted,
+                    LogManager.Current.WriteToLog(LogLevel.Info, ConverterModuleLocalization.FileDeleted,
                         PathHelper.GetLastDirectoryAndFile(fileName));
                 }
                 else
@@ -393,7 +389,7 @@ namespace Briraria.Platform.Converter.Module.Converters
                     if (Directory.Exists(fileName))
                     {
                         Directory.Delete(fileName, true);
-                        LogManager.Current.WriteToLog(LogLevel.Information, ConverterModuleLocalization.DirectoryDeleted,
+                        LogManager.Current.WriteToLog(LogLevel.Info, ConverterModuleLocalization.DirectoryDeleted,
                             fileName);
                     }
                 }

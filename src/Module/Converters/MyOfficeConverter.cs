@@ -36,5 +36,12 @@ namespace Briraria.Platform.Converter.Module.Converters
                 throw;
             }
         }
+
+        protected override void InternalConvert(ILogger logger, bool overwrite, PdfFormat pdfFormat, PdfVersion pdfVersion, int pdfExportOptimize,
+            bool useMemoryOptimization, string tempFolderForMemory)
+        {
+            // Memory options are dropped, so both overloads convert the same way.
+            InternalConvert(logger, overwrite, pdfFormat, pdfVersion, pdfExportOptimize);
+        }
     }
 }

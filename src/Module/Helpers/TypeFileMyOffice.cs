@@ -1,17 +1,12 @@
-using DocumentFormat.OpenXml.Wordprocessing;
 using Briraria.Platform.Converter.Helpers;
 using Briraria.Platform.Converter.Module.Converters;
 using Briraria.Platform.Converter.Module.Logging;
 using Briraria.Platform.Converter.Types;
 using static System.Net.Mime.MediaTypeNames;
 using System.Xml.Linq;
-using static Aspose.Pdf.LoadOptions;
-using Aspose.Pdf;
 using Microsoft.Extensions.Logging;
 using Briraria.Platform.Converter.Module.Controllers;
-using Briraria.Platform.Daemon.Models;
 using Briraria.Platform.Converter.Module.Types;
-using Hangfire;
 using System.Drawing.Imaging;
 using Microsoft.AspNetCore.Hosting;
 using System.Net.NetworkInformation;

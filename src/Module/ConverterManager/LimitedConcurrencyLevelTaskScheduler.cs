@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace Briraria.Platform.Converter.Module.ConverterManager
+{
+    /// <summary>
+    /// Runs tasks on the thread pool, at most the given number at once.
+    /// </summary>
+    public class LimitedConcurrencyLevelTaskScheduler : TaskScheduler
+    {
+        [ThreadStatic]
+        private static bool _currentThreadIsProcessingItems;
+
+        private readonly LinkedList<Task> _tasks = new LinkedList<Task>();
+        private readonly int _maxDegreeOfParallelism;
+
+        /// <summary>
+        /// Workers queued or running now: the number of tasks being converted at this moment.
+        /// </summary>
+        internal int _delegatesQueuedOrRunning;
+
+        public LimitedConcurrencyLevelTaskScheduler(int maxDegreeOfParallelism)
+        {
+            if (maxDegreeOfParallelism < 1)
+                throw new ArgumentOutOfRangeException(nameof(maxDegreeOfParallelism));
+            _maxDegreeOfParallelism = maxDegreeOfParallelism;
+        }
+
+        public sealed override int MaximumConcurrencyLevel => _maxDegreeOfParallelism;
+
+        protected sealed override void QueueTask(Task task)
+        {
+            lock (_tasks)
+            {
+                _tasks.AddLast(task);
+                if (_delegatesQueuedOrRunning < _maxDegreeOfParallelism)
+                {
+                    ++_delegatesQueuedOrRunning;
+                    NotifyThreadPoolOfPendingWork();
+                }
+            }
+        }
+
+        private void NotifyThreadPoolOfPendingWork()
+        {
+            ThreadPool.UnsafeQueueUserWorkItem(_ =>
+            {
+                _currentThreadIsProcessingItems = true;
+                try
+                {
+                    while (true)
+                    {
+                        Task item;
+                        lock (_tasks)
+                        {
+                            if (_tasks.Count == 0)
+                            {
+                                --_delegatesQueuedOrRunning;
+                                break;
+                            }
+
+                            item = _tasks.First.Value;
+                            _tasks.RemoveFirst();
+                        }
+
+                        TryExecuteTask(item);
+                    }
+                }
+                finally
+                {
+                    _currentThreadIsProcessingItems = false;
+                }
+            }, null);
+        }
+
+        protected sealed override bool TryExecuteTaskInline(Task task, bool taskWasPreviouslyQueued)
+        {
+            if (!_currentThreadIsProcessingItems)
+                return false;
+
+            if (taskWasPreviouslyQueued && !TryDequeue(task))
+                return false;
+
+            return TryExecuteTask(task);
+        }
+
+        protected sealed override bool TryDequeue(Task task)
+        {
+            lock (_tasks)
+                return _tasks.Remove(task);
+        }
+
+        protected sealed override IEnumerable<Task> GetScheduledTasks()
+        {
+            lock (_tasks)
+                return _tasks.ToArray();
+        }
+    }
+}
