@@ -7,8 +7,6 @@ namespace Aspose.Cells
 
         public Workbook(string fileName)
         {
-            if (!File.Exists(fileName))
-                throw new FileNotFoundException("File not found", fileName);
             _fileName = fileName;
         }
 

@@ -10,12 +10,7 @@ namespace Aspose.Imaging
             _fileName = fileName;
         }
 
-        public static Image Load(string fileName)
-        {
-            if (!File.Exists(fileName))
-                throw new FileNotFoundException("File not found", fileName);
-            return new Image(fileName);
-        }
+        public static Image Load(string fileName) => new Image(fileName);
 
         public void Save(string fileName, ImageOptions.PdfOptions options)
             => options.Save(_fileName, fileName, "draw_pdf_Export");

@@ -7,8 +7,6 @@ namespace Aspose.Slides
 
         public Presentation(string fileName)
         {
-            if (!File.Exists(fileName))
-                throw new FileNotFoundException("File not found", fileName);
             _fileName = fileName;
         }
 

@@ -24,8 +24,6 @@ namespace Aspose.Words
 
         public Document(string fileName, LoadOptions loadOptions = null)
         {
-            if (!File.Exists(fileName))
-                throw new FileNotFoundException("File not found", fileName);
             _fileName = fileName;
             _loadOptions = loadOptions ?? new LoadOptions();
         }

@@ -89,7 +89,7 @@ public class ConverterAppSettingsHelper
 
     public Task<string> GetOutputDir(UseSmb useSmb)
     {
-        return Task.FromResult(Path.Combine(GetWorkDir(useSmb), "output"));
+        return Task.FromResult(new Settings { WorkDir = GetWorkDir(useSmb) }.OutputDir);
     }
 
     /// <summary>
