@@ -18,7 +18,7 @@ public class ConversionTests
     public ConversionTests(HostFixture host)
     {
         _host = host;
-        _dir = Path.Combine(host.Root, "conversion", Guid.NewGuid().ToString("N"));
+        _dir = Path.Combine(host.WorkDir, "temp", "conversion", Guid.NewGuid().ToString("N"));
     }
 
     [Theory]
@@ -45,46 +45,67 @@ public class ConversionTests
     }
 
     [Fact]
-    public async Task ConvertFileToFile_writes_the_pdf_and_answers_400_for_an_unknown_kind()
+    public async Task ConvertFileToFile_writes_the_pdf_and_refuses_an_unknown_kind_a_failed_conversion_and_a_path_outside_the_work_folder()
     {
         var input = _host.Sample(".docx", _dir);
         var output = Path.Combine(_dir, "out.pdf");
         var unknown = Path.Combine(_dir, "a.xyz");
         File.WriteAllText(unknown, "x");
+        var outside = _host.Sample(".docx", Path.Combine(_host.Root, "outside"));
+        Task<HttpResponseMessage> Convert(string from, string to)
+            => _host.Http.GetAsync($"ConvertFileToFile?input={Uri.EscapeDataString(from)}&output={Uri.EscapeDataString(to)}");
 
-        var response = await _host.Http.GetAsync($"ConvertFileToFile?input={Uri.EscapeDataString(input)}&output={Uri.EscapeDataString(output)}");
-        var refused = await _host.Http.GetAsync($"ConvertFileToFile?input={Uri.EscapeDataString(unknown)}&output={Uri.EscapeDataString(output + "2")}");
+        // A relative path is taken from the work folder.
+        var response = await Convert(Path.GetRelativePath(_host.WorkDir, input), output);
+        var refused = await Convert(unknown, output + "2");
+        var failed = await Convert(input, Path.Combine(_dir, "missing", "out.pdf"));
+        var readOutside = await Convert(outside, Path.Combine(_dir, "outside.pdf"));
+        var writeOutside = await Convert(input, outside + ".pdf");
 
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         Assert.Contains("Sample text", HostFixture.PdfText(output));
         Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
+        Assert.Equal(HttpStatusCode.InternalServerError, failed.StatusCode);
+        Assert.Equal((HttpStatusCode.BadRequest, HttpStatusCode.BadRequest), (readOutside.StatusCode, writeOutside.StatusCode));
+        Assert.False(File.Exists(Path.Combine(_dir, "outside.pdf")));
+        Assert.False(File.Exists(outside + ".pdf"));
     }
 
     [Fact]
-    public async Task ConvertFileToFileResult_returns_the_pdf()
+    public async Task ConvertFileToFileResult_returns_the_pdf_of_a_file_in_the_work_folder_only()
     {
         var input = _host.Sample(".html", _dir);
+        var outside = _host.Sample(".html", Path.Combine(_host.Root, "outside"));
 
         var response = await _host.Http.GetAsync($"ConvertFileToFileResult?input={Uri.EscapeDataString(input)}");
+        var refused = await _host.Http.GetAsync($"ConvertFileToFileResult?input={Uri.EscapeDataString(outside)}");
 
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         Assert.Equal("application/pdf", response.Content.Headers.ContentType?.MediaType);
         var pdf = Path.Combine(_dir, "result.pdf");
         File.WriteAllBytes(pdf, await response.Content.ReadAsByteArrayAsync());
         Assert.Contains("Sample text", HostFixture.PdfText(pdf));
+        Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
     }
 
     [Fact]
-    public async Task ConvertTask_converts_the_task_input_to_its_output()
+    public async Task ConvertTask_converts_the_task_input_to_its_output_and_refuses_a_failure_or_a_path_outside_the_work_folder()
     {
         var input = _host.Sample(".xlsx", _dir);
         var output = Path.Combine(_dir, "task.pdf");
-        var task = new { Input = new { InputFile = input }, Output = new { OutputPdfFile = output } };
+        var outside = _host.Sample(".xlsx", Path.Combine(_host.Root, "outside"));
+        Task<HttpResponseMessage> Post(string from, string to)
+            => _host.Http.PostAsJsonAsync("ConvertTask", new { Input = new { InputFile = from }, Output = new { OutputPdfFile = to } });
 
-        var response = await _host.Http.PostAsJsonAsync("ConvertTask", task);
+        var response = await Post(input, output);
+        var failed = await Post(input, Path.Combine(_dir, "missing", "task.pdf"));
+        var refused = await Post(outside, Path.Combine(_dir, "outside.pdf"));
 
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         Assert.Contains("Sample text", HostFixture.PdfText(output));
+        Assert.Equal(HttpStatusCode.InternalServerError, failed.StatusCode);
+        Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
+        Assert.False(File.Exists(Path.Combine(_dir, "outside.pdf")));
     }
 
     [Fact]

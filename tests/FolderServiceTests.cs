@@ -138,10 +138,13 @@ public class FolderServiceTests
         File.Delete(first);
         LogManager.Current.WriteToLog(1, "second {0}", id);
         LogManager.Current.WriteToLog(7, "third {0}", id);
+        // A message given with no arguments keeps its braces.
+        LogManager.Current.WriteToLog(1, "fourth {" + id + "}");
 
         var lines = File.ReadAllLines(LogWith("second " + id));
         Assert.Contains(lines, l => l.StartsWith("Warning. ") && l.EndsWith(" second " + id));
         Assert.Contains(lines, l => l.StartsWith("Error. ") && l.EndsWith(" third " + id));
+        Assert.Contains(lines, l => l.EndsWith(" fourth {" + id + "}"));
         Assert.Matches(@"log__\d\d\.\d\d\.\d\d_\d\d\.\d\d\.txt$", first);
     }
 

@@ -96,9 +96,7 @@ namespace Briraria.Platform.Converter.Module
         {
             get
             {
-                // LogDir is already rooted under WorkDir, so Path.Combine returns it unchanged
-                // here and the result is WorkDir/log/load.
-                return Path.Combine(WorkDir, Path.Combine(LogDir, "load"));
+                return Path.Combine(LogDir, "load");
             }
         }
 

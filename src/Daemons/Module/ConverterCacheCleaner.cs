@@ -128,10 +128,11 @@ namespace Briraria.Platform.Converter.Daemons.Module
                 {
                     try
                     {
-                        // The size is subtracted before the delete, so a file that fails to delete
-                        // is still counted as freed.
-                        folderSize = folderSize - directoryFiles[i].Length;
+                        // The size is subtracted after the delete, so a file that fails to delete
+                        // is not counted as freed.
+                        var length = directoryFiles[i].Length;
                         directoryFiles[i].Delete();
+                        folderSize = folderSize - length;
                     }
                     catch (Exception e)
                     {
@@ -154,7 +155,14 @@ namespace Briraria.Platform.Converter.Daemons.Module
                     // current moment.
                     if (fi.LastAccessTime < DateTime.Now.AddDays(-maxDays))
                     {
-                        fi.Delete();
+                        try
+                        {
+                            fi.Delete();
+                        }
+                        catch (Exception e)
+                        {
+                            logger.LogError(e, "ConverterCacheCleaner. DeleteLogs(). Не удалось удалить файл {file}", file);
+                        }
                     }
                 }
             }

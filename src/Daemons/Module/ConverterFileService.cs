@@ -378,7 +378,7 @@ public class ConverterFileService : BaseDaemon
             AutoReset = false,
             Interval = 5000
         };
-        timer.Elapsed += (_, _) => DeleteFile(e.info.inputFile);
+        timer.Elapsed += (_, _) => { timer.Dispose(); DeleteFile(e.info.inputFile); };
         timer.Start();
 
         // The "converting" page written by StartConvert uses code 102. It has to be removed here

@@ -62,8 +62,11 @@ public class ConverterController : Controller
     {
         try
         {
-            ConverterHelper.GetConverter(taskContainer, _logger).Convert(_logger);
-            return Ok();
+            taskContainer.Input.InputFile = PathHelper.GetWorkDirFileName(taskContainer.Input.InputFile);
+            taskContainer.Output.OutputPdfFile = PathHelper.GetWorkDirFileName(taskContainer.Output.OutputPdfFile);
+            var converter = ConverterHelper.GetConverter(taskContainer, _logger);
+            converter.Convert(_logger);
+            return converter.Info.success ? Ok() : ErrorStatus500(converter.Info.message);
         }
         catch (Exception ex)
         {
@@ -77,8 +80,9 @@ public class ConverterController : Controller
     {
         try
         {
-            ConverterHelper.GetConverter(input, output, _logger).Convert(_logger);
-            return Ok();
+            var converter = ConverterHelper.GetConverter(PathHelper.GetWorkDirFileName(input), PathHelper.GetWorkDirFileName(output), _logger);
+            converter.Convert(_logger);
+            return converter.Info.success ? Ok() : ErrorStatus500(converter.Info.message);
         }
         catch (Exception ex)
         {
@@ -97,7 +101,7 @@ public class ConverterController : Controller
             PathHelper.useTempDir(tempDir =>
             {
                 string fullTempFile = Path.Combine(tempDir, Path.GetFileName(input) + ".pdf");
-                ConverterHelper.GetConverter(input, fullTempFile, _logger).Convert(_logger);
+                ConverterHelper.GetConverter(PathHelper.GetWorkDirFileName(input), fullTempFile, _logger).Convert(_logger);
                 result = new MemoryStream(System.IO.File.ReadAllBytes(fullTempFile));
                 result.Seek(0, SeekOrigin.Begin);
             });

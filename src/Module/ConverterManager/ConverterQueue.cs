@@ -20,9 +20,10 @@ namespace Briraria.Platform.Converter.Module.ConverterManager
         /// </summary>
         public static ConverterQueue Current
         {
-            get { return _current ?? (_current = new ConverterQueue()); }
+            get { lock (_lockerSingletone) return _current ?? (_current = new ConverterQueue()); }
         }
         private static ConverterQueue _current;
+        private static object _lockerSingletone = new object();
 
         /// <summary>
         /// Событие : завершения конвертации

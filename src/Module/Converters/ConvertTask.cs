@@ -326,7 +326,7 @@ namespace Briraria.Platform.Converter.Module.Converters
                 AutoReset = false,
                 Interval = 5000,
             };
-            timer.Elapsed += (s, arg) => DeleteFiles(_processInfos);
+            timer.Elapsed += (s, arg) => { timer.Dispose(); DeleteFiles(_processInfos); };
             timer.Start();
         }
         

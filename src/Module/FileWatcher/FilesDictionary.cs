@@ -17,8 +17,8 @@ namespace Briraria.Platform.Converter.Module.FileWatcher
     class FilesDictionary
     {
         /// <summary>
-        /// Lazy singleton. The check is not locked, so two threads starting together could each
-        /// build an instance.
+        /// Lazy singleton. The first access is locked, so two threads starting together get the
+        /// same instance.
         /// </summary>
         private static FilesDictionary _current;
 
@@ -37,7 +37,9 @@ namespace Briraria.Platform.Converter.Module.FileWatcher
             get
             {
                 if (_current == null)
-                    _current = new FilesDictionary();
+                    lock (_lockerSingletone)
+                        if (_current == null)
+                            _current = new FilesDictionary();
                 return _current;
             }
         }
@@ -53,16 +55,17 @@ namespace Briraria.Platform.Converter.Module.FileWatcher
         /// </summary>
         public bool Add(string path)
         {
-            var result = _fileDictionary.TryAdd(path, new FileParams());
+            var fileParams = new FileParams();
+            var result = _fileDictionary.TryAdd(path, fileParams);
             if (result && File.Exists(path))
-                _fileDictionary[path].Size = new FileInfo(path).Length;
+                fileParams.Size = new FileInfo(path).Length;
             return result;
         }
 
         public void AddToRemove(string path)
         {
-            if (_fileDictionary.ContainsKey(path))
-                _fileDictionary[path].ToRemove = true;
+            if (_fileDictionary.TryGetValue(path, out var fileParams))
+                fileParams.ToRemove = true;
         }
 
         /// <summary>

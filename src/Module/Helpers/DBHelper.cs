@@ -21,9 +21,7 @@ public static class DBHelper
         IAppSettingsService appSettingsService = sp.GetRequiredService<IAppSettingsService>();
         var appSettingsContext = sp.GetRequiredService<IAppSettingsContext>();
         var middlewareContextFactory = sp.GetRequiredService<IMiddlewareContextFactory>();
-        // A null userId produces an empty string rather than null here, so the "0" fallback is
-        // never used for a missing user.
-        var mutationContext = await middlewareContextFactory.CreateMutationContextAsync(userId.ToString() ?? "0", null);
+        var mutationContext = await middlewareContextFactory.CreateMutationContextAsync(userId?.ToString() ?? "0", null);
         // Rights checks are switched off for every callback run through this helper.
         mutationContext.SetVerifyRights(false);
         await func(mutationContext, appSettingsService);

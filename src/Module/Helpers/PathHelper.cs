@@ -67,6 +67,19 @@ namespace Briraria.Platform.Converter.Module.Helpers
             return Path.Combine(Settings.Current.OutputDir, outputFileName);
         }
 
+        /// <summary>
+        /// The full path of a file that a caller names, taken from the work folder when relative;
+        /// a path that leads out of the work folder is refused.
+        /// </summary>
+        public static string GetWorkDirFileName(string fileName)
+        {
+            var fullName = Path.GetFullPath(Path.Combine(Settings.Current.WorkDir, fileName));
+            var relative = Path.GetRelativePath(Settings.Current.WorkDir, fullName);
+            if (relative == ".." || relative.StartsWith(".." + Path.DirectorySeparatorChar) || Path.IsPathRooted(relative))
+                throw new UnauthorizedAccessException($"Путь вне рабочей директории конвертера: {fileName}");
+            return fullName;
+        }
+
         static OfficeStarterAlias[] officeStarterProcesses = new[]
         {
             new OfficeStarterAlias

@@ -17,10 +17,10 @@ namespace Briraria.Platform.Converter.Module.Logging
         private object _locker;
 
         /// <summary>
-        /// Lazily created singleton, with the same unsynchronized first-access race as
-        /// Settings.Current.
+        /// Lazily created singleton; the first access is locked, so every thread gets the same one.
         /// </summary>
         private static LogManager _current;
+        private static object _lockerSingletone = new object();
         /// <summary>
         /// Текущий Log менеджер
         /// </summary>
@@ -28,7 +28,8 @@ namespace Briraria.Platform.Converter.Module.Logging
         {
             get
             {
-                return _current ?? (_current = new LogManager());
+                lock (_lockerSingletone)
+                    return _current ?? (_current = new LogManager());
             }
         }
 
@@ -141,12 +142,14 @@ namespace Briraria.Platform.Converter.Module.Logging
 
             string logLine = null;
 
-            // A message containing braces with no matching arguments makes string.Format throw
-            // before the write.
+            // A message given with no arguments is written as it is, braces and all.
+            if (paramMessage != null && paramMessage.Length > 0)
+                message = string.Format(message, paramMessage);
+
             if (string.IsNullOrEmpty(taskId))
-                logLine = string.Format("{0}. {1:dd.MM.yyyy HH:mm:ss:ffff} {2}", logLevel, DateTime.Now, string.Format(message, paramMessage));
+                logLine = string.Format("{0}. {1:dd.MM.yyyy HH:mm:ss:ffff} {2}", logLevel, DateTime.Now, message);
             else
-                logLine = string.Format("{0}.{3} {1:dd.MM.yyyy HH:mm:ss:ffff} {2}", logLevel, DateTime.Now, string.Format(message, paramMessage), taskId);
+                logLine = string.Format("{0}.{3} {1:dd.MM.yyyy HH:mm:ss:ffff} {2}", logLevel, DateTime.Now, message, taskId);
 
             // Only the append is locked; the choice of file above runs outside the lock.
             lock (_locker)

@@ -39,10 +39,10 @@ namespace Briraria.Platform.Converter.Module.Types
 
         public async Task<Converter> GetBestConverter()
         {
-            // UpdateLifeInfo is started but not awaited, and because the query is lazy it runs
-            // again on each Count, Min and FirstOrDefault, so IsAlive may read life info from
-            // before the refresh.
-            var aliveConverters = this.Converters.Where(c => { c.UpdateLifeInfo(); return c.IsAlive; });
+            // Every life info is refreshed before IsAlive reads it, and the alive list is taken
+            // once, so Count, Min and FirstOrDefault see the same converters.
+            await Task.WhenAll(this.Converters.Select(c => c.UpdateLifeInfo()));
+            var aliveConverters = this.Converters.Where(c => c.IsAlive).ToList();
 
             // Returns null when no converter is alive.
             if (aliveConverters.Count() == 0)
