@@ -25,8 +25,8 @@ namespace Briraria.Platform.Converter.Daemons.Module
             /// Thresholds as fractions of the byte limit: trimming starts above 90% and stops once
             /// the total falls below 60%.
             /// </summary>
-            private float maxPerсent = 0.90f;
-            private float minPerсent = 0.60f;
+            private float maxPercent = 0.90f;
+            private float minPercent = 0.60f;
 
             private ConvertCacheCleaner() { }
 
@@ -113,7 +113,7 @@ namespace Briraria.Platform.Converter.Daemons.Module
                 long folderSize = directoryFiles.Sum(f => f.Length);
 
                 // With a 10 GB limit, nothing is deleted until the folder exceeds 9 GB.
-                if (folderSize <= maxPerсent * maxSize)
+                if (folderSize <= maxPercent * maxSize)
                     return;
 
                 // Oldest last-access time first, so the least recently read files are evicted
@@ -124,7 +124,7 @@ namespace Briraria.Platform.Converter.Daemons.Module
 
                 // Deletes in that order until the total drops below 60% of the limit (6 GB for 10
                 // GB) or the files run out.
-                for (float minSize = minPerсent * maxSize; folderSize >= minSize && i < directoryFiles.Count; i++)
+                for (float minSize = minPercent * maxSize; folderSize >= minSize && i < directoryFiles.Count; i++)
                 {
                     try
                     {
