@@ -86,7 +86,7 @@ namespace Briraria.Platform.Converter.Daemons.Module
 
                     logger.LogInformation("ConverterCacheCleaner. DoStep(). Завершение очистки папки логов конвертера, путь директории: {outputDir}", outputDir);
 
-                    outputDir = Path.Combine(Briraria.Platform.Converter.Module.Settings.Current.LogDir, "load");
+                    outputDir = Briraria.Platform.Converter.Module.Settings.Current.LogLoadDir;
 
                     DeleteLogs(outputDir, maxDays, logger);
 

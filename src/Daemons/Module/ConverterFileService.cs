@@ -111,13 +111,13 @@ public class ConverterFileService : BaseDaemon
                 ConverterQueue.Logger = Logger;
             }
 
-            LogManager.Current.WriteToLog(0, "Загрузка словаря", "");
+            LogManager.Current.WriteToLog((int)EventType.Information, "Загрузка словаря", "");
             HyphenationHelper.LoadHyphenationDictionary();
 
             // The "fonts" folder under WorkDir is appended to the default font sources rather than
             // replacing them. The trailing 0 sets its priority.
             var earlyFontSettig = new ArrayList(FontSettings.DefaultInstance.GetFontsSources());
-            var fontFolders = new FolderFontSource(Path.Combine(Settings.Current.WorkDir, "fonts"), true, 0);
+            var fontFolders = new FolderFontSource(Settings.Current.FontsDir, true, 0);
             earlyFontSettig.Add(fontFolders);
             var fontSettigList = (FontSourceBase[])earlyFontSettig.ToArray(typeof(FontSourceBase));
             FontSettings.DefaultInstance.SetFontsSources(fontSettigList);
@@ -569,7 +569,7 @@ public class ConverterFileService : BaseDaemon
             if (string.IsNullOrEmpty(_lastLoadLogPath) || !File.Exists(_lastLoadLogPath) ||
                 new FileInfo(_lastLoadLogPath).Length > 1048576L * Settings.Current.LogSize)
             {
-                var logFolder = Path.Combine(Settings.Current.LogDir, "load");
+                var logFolder = Settings.Current.LogLoadDir;
                 if (!Directory.Exists(logFolder))
                 {
                     Directory.CreateDirectory(logFolder);

@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using IO = System.IO;
 using Briraria.Platform.Converter.Module.Helpers;
+using LogLevel = Briraria.Platform.Converter.Module.Logging.LogLevel;
 
 namespace Briraria.Platform.Converter.Module.Converters
 {
@@ -135,7 +136,7 @@ namespace Briraria.Platform.Converter.Module.Converters
 
         void ProcessError(ILogger logger, System.Exception ex, StatusError statusError)
         {
-            LogManager.Current.WriteToLog(2, ConverterModuleLocalization.ConverterDoConvertError, ex.Message);
+            LogManager.Current.WriteToLog(LogLevel.Error, ConverterModuleLocalization.ConverterDoConvertError, ex.Message);
             logger.LogError(ex, "Converter. ");
             _info.success = false;
             _info.message = $"Converter. {ex}";
