@@ -200,14 +200,14 @@ public class ConverterFileService : BaseDaemon
                 await Task.Delay(1000, cancellationToken);
             }
 
-            var size = ConverterQueue.Current.GetQueueCurrent();
+            var threads = ConverterQueue.Current.GetQueueCurrent();
             var queue = FilesDictionary.Current.GetCurrentQueue();
             // A load line is written only while something is queued or converting. An idle service
             // therefore leaves the load log untouched.
-            if (queue > 0 || size > 0)
+            if (queue > 0 || threads > 0)
             {
                 var totalSize = FilesDictionary.Current.GetCurrentSize();
-                var info = $"{DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss:ffff")} Очередь={queue}; Размер={totalSize}; Потоков={size}";
+                var info = $"{DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss:ffff")} Очередь={queue}; Размер={totalSize}; Потоков={threads}";
                 WriteLoadLogFile(info);
             }
 
