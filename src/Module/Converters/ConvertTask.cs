@@ -230,8 +230,6 @@ namespace Briraria.Platform.Converter.Module.Converters
 
             var converter = _converterFactory(NormalizeArgument(inputArg), NormalizeArgument(outputArg), logger);
 
-            _converterFactory(NormalizeArgument(inputArg), NormalizeArgument(outputArg), logger);
-
             if (converter == null)
             {
                 _info.success = false;
