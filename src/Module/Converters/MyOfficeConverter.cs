@@ -24,17 +24,7 @@ namespace Briraria.Platform.Converter.Module.Converters
             PdfVersion pdfVersion,
             int pdfExportOptimize)
         {
-            try
-            {
-                {
-                    var _myOfficeConverter = Settings.Current.ServiceProvider.GetService<IMyOfficeConverter>();
-                    _myOfficeConverter.Convert(Info.inputFile, Info.outputFile, overwrite);
-                }
-            }
-            catch (Exception)
-            {
-                throw;
-            }
+            Settings.Current.ServiceProvider.GetService<IMyOfficeConverter>().Convert(Info.inputFile, Info.outputFile, overwrite);
         }
 
         protected override void InternalConvert(ILogger logger, bool overwrite, PdfFormat pdfFormat, PdfVersion pdfVersion, int pdfExportOptimize,
