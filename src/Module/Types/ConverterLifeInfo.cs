@@ -175,7 +175,7 @@ namespace Briraria.Platform.Converter.Module.Types
                         while ((lineString = await sr.ReadLineAsync()) != null)
                             srLines.Add(lineString);
                     }
-                    foreach (var line in srLines.ToArray())
+                    foreach (var line in srLines)
                     {
                         var match = _lifeInfoRegex.Match(line);
                         if (match.Success)
