@@ -1,5 +1,4 @@
 using Briraria.Platform.Converter.Module.Types;
-using Microsoft.AspNetCore.StaticFiles;
 using Microsoft.Extensions.Logging;
 using System;
 

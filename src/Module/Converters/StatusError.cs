@@ -1,5 +1,4 @@
 using System;
-using System.Text.Unicode;
 
 namespace Briraria.Platform.Converter.Module.Converters;
 
