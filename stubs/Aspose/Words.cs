@@ -14,7 +14,6 @@ namespace Aspose.Words
     public class LoadOptions
     {
         public LoadFormat LoadFormat { get; set; }
-        public string TempFolder { get; set; }
     }
 
     public class Document
@@ -30,7 +29,6 @@ namespace Aspose.Words
 
         public void Save(string fileName, Saving.PdfSaveOptions saveOptions)
         {
-            saveOptions.TempFolder ??= _loadOptions.TempFolder;
             saveOptions.Save(_fileName, fileName, "writer_pdf_Export",
                 _loadOptions.LoadFormat switch
                 {
