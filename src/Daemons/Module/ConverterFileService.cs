@@ -116,11 +116,11 @@ public class ConverterFileService : BaseDaemon
 
             // The "fonts" folder under WorkDir is appended to the default font sources rather than
             // replacing them. The trailing 0 sets its priority.
-            var earlyFontSettig = new ArrayList(FontSettings.DefaultInstance.GetFontsSources());
-            var fontFolders = new FolderFontSource(Settings.Current.FontsDir, true, 0);
-            earlyFontSettig.Add(fontFolders);
-            var fontSettigList = (FontSourceBase[])earlyFontSettig.ToArray(typeof(FontSourceBase));
-            FontSettings.DefaultInstance.SetFontsSources(fontSettigList);
+            var fontSources = new ArrayList(FontSettings.DefaultInstance.GetFontsSources());
+            var fontFolder = new FolderFontSource(Settings.Current.FontsDir, true, 0);
+            fontSources.Add(fontFolder);
+            var fontSourceArray = (FontSourceBase[])fontSources.ToArray(typeof(FontSourceBase));
+            FontSettings.DefaultInstance.SetFontsSources(fontSourceArray);
 
             //SetAsposeLicense init
             SetAsposeLicense.CellsLicense();
