@@ -11,10 +11,10 @@ namespace Briraria.Platform.Converter.Module.Converters
     {
         public static void Convert(ILogger logger, IServiceProvider serviceProvider, TaskContainer task, bool overwrite, PdfFormat pdfFormat, PdfVersion pdfVersion)
         {
-            var _myOfficeConverter = serviceProvider.GetService<IMyOfficeTaskConverter>();
-            if (_myOfficeConverter != null)
+            var myOfficeConverter = serviceProvider.GetService<IMyOfficeTaskConverter>();
+            if (myOfficeConverter != null)
             {
-                _myOfficeConverter.Convert(logger, task, overwrite, "", "");
+                myOfficeConverter.Convert(logger, task, overwrite, "", "");
             }
             else
             {

@@ -9,7 +9,7 @@ namespace Briraria.Platform.Converter.Module.Converters
     /// </summary>
     public abstract class ConverterBase : IConverter
     {
-        protected Briraria.Platform.Converter.Module.Types.TaskFactoryTypes _taskFactoryType;
+        protected TaskFactoryTypes _taskFactoryType;
         /// <summary>
         /// ConvertInfo is a struct, so Info returns a copy. Changes must be made through _info.
         /// </summary>
