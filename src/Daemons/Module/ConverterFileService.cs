@@ -529,7 +529,7 @@ public class ConverterFileService : BaseDaemon
         {
             File.Delete(file);
             LogManager.Current.WriteToLog((int)EventType.Information, ConverterModuleLocalization.FileDeleted,
-                PathHelper.GetLastDirectoryAndFile(PathHelper.GetLastDirectoryAndFile(file)));
+                PathHelper.GetLastDirectoryAndFile(file));
             FilesDictionary.Current.AddToRemove(file);
             FilesDictionary.Current.Remove(file);
         }
